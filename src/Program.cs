@@ -26,6 +26,7 @@ namespace MergeImporterInfo
          if (arguments.Length < 8)
          {
             String messagestring = String.Format("Pellenix installation was not called with correct set of arguments: {0}Application will close.", Environment.NewLine);
+            Console.Write(messagestring);
             return;
          }
 

@@ -80,5 +80,14 @@ namespace MergeImporterInfo.Tests
          Assert.Contains("Arguments are incorrect", output);
          Assert.False(File.Exists(Merged));
       }
+
+      [Fact]
+      public void TooFewArgumentsAreReported()
+      {
+         string output = Run();
+
+         Assert.Contains("was not called with correct set of arguments", output);
+         Assert.False(File.Exists(Merged));
+      }
    }
 }
