@@ -74,24 +74,26 @@ namespace MergeImporterInfo
             switch (arguments[i].ToLower())
             {
             case "-namespace":
-               ++i;
-               // An option given as the final argument with no value after it makes this index run
-               // past the array.
+               if (++i >= arguments.Length)
+                  return false;
                ns = arguments[i++];
                continue;
 
             case "-outxmlname":
-               ++i;
+               if (++i >= arguments.Length)
+                  return false;
                m_outputFile = arguments[i++];
                continue;
 
             case "-path":
-               ++i;
+               if (++i >= arguments.Length)
+                  return false;
                m_inputFilesFolder = arguments[i++];
                continue;
 
             case "-context":
-               ++i;
+               if (++i >= arguments.Length)
+                  return false;
                m_appname = arguments[i++];
                continue;
          }
