@@ -121,10 +121,10 @@ namespace MergeImporterInfo
 
       public Boolean GetAllImporterInfoFiles(string folderName)
       {
-         DirectoryInfo tmp = new DirectoryInfo(folderName);
+         DirectoryInfo folder = new DirectoryInfo(folderName);
          // Only the top folder is read and every file is taken regardless of extension; non-XML
          // files fail on load and get reported.
-         var list = tmp.EnumerateFiles("*", SearchOption.TopDirectoryOnly);
+         var list = folder.EnumerateFiles("*", SearchOption.TopDirectoryOnly);
          foreach (var file in list)
             m_ImporterInfoFiles.Add(Path.Combine(folderName, file.Name));
 
@@ -171,8 +171,8 @@ namespace MergeImporterInfo
                 // serialised with that prefix.
                 XElement tempNode = new XElement(m_aii + encapNode, new XAttribute(XNamespace.Xmlns + "ai", m_aii));
 
-                foreach (var imporInfo in m_importerInfo)
-                    imporInfo.WriteImporterValue(tempNode, m_aii);
+                foreach (var importerInfo in m_importerInfo)
+                    importerInfo.WriteImporterValue(tempNode, m_aii);
 
                 doc.Add(tempNode);
                 doc.Save(fullFileName);
