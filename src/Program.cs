@@ -31,8 +31,7 @@ namespace MergeImporterInfo
          }
 
          //process command line options
-         var res = ParseCommandLineOptions(arguments);
-         if (!res)
+         if (!ParseCommandLineOptions(arguments))
          {
             string txt = string.Format("Arguments are incorrect: {0}Application will close.", Environment.NewLine);
             Console.Write(txt);
